@@ -97,6 +97,7 @@ public class BundleManager
 
         System.Reflection.FieldInfo factionsInfos = typeof(LandfallContentDatabase).GetField("m_factions", BindingFlags.NonPublic | BindingFlags.Instance);
         var facitons = (factionsInfos.GetValue(ContentDatabase.Instance().LandfallContentDatabase) as Dictionary<Landfall.TABS.DatabaseID, Faction>);
+        facitons.Add(debugFaction.Entity.GUID, debugFaction);
 
 
         // Reflection handles to private members are looked up once here and reused for every asset

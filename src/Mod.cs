@@ -5,6 +5,7 @@
  */
 using System.Collections;
 using BepInEx;
+using HarmonyLib;
 using UnityEngine;
 
 [BepInPlugin("BraroRen.LostTerritory", "LostTerritory", "1.0.0")]  
@@ -14,6 +15,7 @@ public class Mod : BaseUnityPlugin
     public LTAssetLoader AssetLoader { get; private set; }
     public IEnumerator Start()
     {
+        new Harmony("BraroRen.LostTerritory").PatchAll(typeof(Mod).Assembly);
         yield return new WaitUntil(() => ServiceLocator.GetService<SoundPlayer>()?.soundBank);
         Debug.Log($"Loading lost territory by the cool team");
         Instance = this;

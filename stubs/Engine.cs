@@ -272,7 +272,8 @@ namespace StandIn
             var type = v.GetType();
             if (type.IsValueType) return true;
             if (!type.Attributes.HasFlag(TypeAttributes.Serializable) || v is IDictionary || v is Delegate) return false;
-            var copy = Activator.CreateInstance(type, true);
+            var copy = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+                ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
             CopyFields(v, copy, map, all: false);
             result = copy; return true;
         }

@@ -95,7 +95,7 @@ public class UnitBlueprint : ScriptableObject, IDatabaseEntity
     public GameObject[] m_props = new GameObject[0];
     public float sizeMultiplier = 1f;
     DatabaseEntity m_entity = new DatabaseEntity(WorkshopContentType.UnitBlueprint);
-    public DatabaseEntity Entity => m_entity;
+    public DatabaseEntity Entity { get => m_entity; set => m_entity = value; }
 
     public Unit Spawn(Vector3 position, Quaternion rotation, Team team)
     {
@@ -319,7 +319,10 @@ public class Wings : MonoBehaviour { public float flightForce, rotationTorque; }
 
 namespace Landfall.TABS
 {
-    public record struct DatabaseID(int modID, int id);
+    public record struct DatabaseID(int modID, int id)
+    {
+        public override string ToString() => $"({modID}, {id})";
+    }
 
     [Serializable]
     public class DatabaseEntity
