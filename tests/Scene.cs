@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Landfall.TABS;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -21,6 +22,26 @@ public abstract class Scene : IDisposable
     }
 
     public void Dispose() => Console.SetOut(console);
+
+    // A unit as the game builds one: data, main rig, api, health and a rig holder on its root.
+    protected static Unit MakeUnit(string name, Team team, Vector3 position)
+    {
+        var go = Obj(name, null, typeof(Unit), typeof(DataHandler), typeof(Rigidbody), typeof(UnitAPI), typeof(HealthHandler));
+        go.transform.position = position;
+        var unit = go.GetComponent<Unit>();
+        var data = unit.data = go.GetComponent<DataHandler>();
+        unit.api = go.GetComponent<UnitAPI>();
+        unit.api.unit = data.unit = unit;
+        data.mainRig = go.GetComponent<Rigidbody>();
+        data.mainRig.useGravity = false;
+        data.healthHandler = go.GetComponent<HealthHandler>();
+        data.allRigs = go.AddComponent<RigidbodyHolder>();
+        data.team = team;
+        return unit;
+    }
+
+    protected static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-4f) =>
+        Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");
 
     // A GameObject with the given components, under an optional parent.
     protected static GameObject Obj(string name, Transform parent = null, params Type[] components)
