@@ -88,8 +88,8 @@ public sealed class ImpactFrameRenderer : PostProcessEffectRenderer<ImpactFrameC
         // LOGIC: Determine where the impact center is
         Vector3 worldPos = settings.worldImpactPosition.value;
 
-        // If impactTarget is assigned, use that position instead!
-        if (settings.impactTarget.value != null)
+        // If impactTarget is set (anything but its default, zero), use that position instead!
+        if (settings.impactTarget.value != Vector3.zero)
         {
             worldPos = settings.impactTarget.value;
         }
