@@ -66,7 +66,7 @@ namespace UnityEngine
     public struct LayerMask
     {
         // Layer names by index; the host names the project's layers.
-        public static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
+        public static readonly string[] names = new[] { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" }.Concat(new string[26]).ToArray();
         public static int NameToLayer(string name) => Array.IndexOf(names, name);
     }
 
