@@ -8,7 +8,6 @@ using System.Linq;
 using System.Reflection;
 using BepInEx;
 using Landfall.TABS;
-using Landfall.TABS.Workshop;
 using StandIn;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -43,7 +42,6 @@ mesh.AddComponent<MeshFilter>().mesh = new Mesh { subMeshCount = 3 };
 mesh.AddComponent<MeshRenderer>().materials = new[] { new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")) };
 
 var blueprint = new UnitBlueprint { name = "Demo Blueprint" };
-blueprint.Entity = new DatabaseEntity(WorkshopContentType.UnitBlueprint);
 var faction = new Faction { name = "Demo Faction" };
 faction.Init(new DatabaseID(7, 6));
 

@@ -20,7 +20,8 @@ namespace StandIn
         static float fixedTime;
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
-        public static IEnumerable<GameObject> LiveObjects() => objects.Where(g => g).ToArray();
+        // Live objects that are active in the hierarchy, as a snapshot.
+        internal static GameObject[] ActiveObjects() => objects.Where(g => g && g.activeInHierarchy).ToArray();
 
         // Clears the scene and the clock, for a fresh run.
         public static void Reset()
@@ -78,7 +79,7 @@ namespace StandIn
         }
 
         static IEnumerable<MonoBehaviour> Running() =>
-            objects.ToArray().Where(g => g && g.activeInHierarchy)
+            ActiveObjects()
                 .SelectMany(g => g.components.OfType<MonoBehaviour>().ToArray())
                 .Where(c => c && c.enabled && c.gameObject.activeInHierarchy);
 
@@ -129,7 +130,7 @@ namespace StandIn
                 fixedTime += Time.fixedDeltaTime;
                 Time.deltaTime = Time.fixedDeltaTime;
                 Each("FixedUpdate");
-                foreach (var rb in objects.ToArray().Where(g => g && g.activeInHierarchy).SelectMany(g => g.components.OfType<Rigidbody>()))
+                foreach (var rb in ActiveObjects().SelectMany(g => g.components.OfType<Rigidbody>()))
                     rb.Simulate(Time.fixedDeltaTime);
                 ResumeCoroutines(true);
             }

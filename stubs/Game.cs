@@ -95,7 +95,7 @@ public class UnitBlueprint : ScriptableObject, IDatabaseEntity
     public GameObject[] m_props = new GameObject[0];
     public float sizeMultiplier = 1f;
     DatabaseEntity m_entity = new DatabaseEntity(WorkshopContentType.UnitBlueprint);
-    public DatabaseEntity Entity { get => m_entity; set => m_entity = value; }
+    public DatabaseEntity Entity => m_entity;
 
     public Unit Spawn(Vector3 position, Quaternion rotation, Team team)
     {

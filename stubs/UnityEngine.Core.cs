@@ -30,7 +30,7 @@ namespace UnityEngine
         public static void Destroy(Object obj) { if (obj) Engine.pendingDestroy.Add(obj); }
         public static void DontDestroyOnLoad(Object obj) { }
         public static T[] FindObjectsOfType<T>() where T : Object =>
-            Engine.LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>()
+            Engine.ActiveObjects().SelectMany(g => g.components).OfType<T>()
                 .Where(c => !(c is Behaviour b) || b.enabled).ToArray();
     }
 
