@@ -36,7 +36,7 @@ public class MovingAnimalManager : MonoBehaviour
         // the Animal record.
         PlayableGraph playableGraph = new PlayableGraph();
 
-        if (animal.armature != null && species.animationClip != null)
+        if (animal.armature != null && species?.animationClip != null)
         {
             animator = animal.armature.gameObject.AddComponent<Animator>();
             animator.applyRootMotion = true;

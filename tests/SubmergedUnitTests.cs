@@ -295,6 +295,22 @@ public class SubmergedUnitTests : Scene
     }
 
     [Fact]
+    public void MoreWeaponHandlingMovesTheOneHandOfAOneHandedUnit()
+    {
+        var unit = MakeUnit("unit", Team.Red, Vector3.zero);
+        var right = Obj("right", unit.transform, typeof(Rigidbody)).GetComponent<Rigidbody>();
+        right.useGravity = false;
+        unit.data.rightHand = right.transform;
+        var weapon = Obj("weapon", unit.transform, typeof(Rigidbody), typeof(Holdable), typeof(MoreWeaponHandling));
+        weapon.GetComponent<Rigidbody>().isKinematic = true;
+        var grip = Obj("grip", weapon.transform).transform;
+        grip.position = new Vector3(1, 2, 3);
+        weapon.GetComponent<Holdable>().holdableData.rightHand = grip;
+        Engine.Step();
+        Near(new Vector3(1, 2, 3), right.position);
+    }
+
+    [Fact]
     public void IKLegCountsOnlyWhileNotStepping()
     {
         var leg = Obj("leg", null, typeof(IKLeg)).GetComponent<IKLeg>();

@@ -222,9 +222,11 @@ public class VisualTests : Scene
         Engine.Run(0.3f);
         Assert.NotEqual(rest, animal.transform.position);
 
-        Animal("shark", false);
-        Engine.Step();
+        var shark = Animal("shark", true);
+        Engine.Run(0.3f);
         Assert.Null(manager.registeredAnimals[1].species);
+        Assert.Same(shark, manager.registeredAnimals[1].movingAnimal);
+        Assert.NotEqual(Vector3.zero, shark.transform.position);
         Assert.Contains("NO SPECIES FOUND FOR ANIMAL WITH KEY:shark", log.ToString());
     }
 

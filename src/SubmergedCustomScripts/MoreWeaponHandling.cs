@@ -65,7 +65,7 @@ public class MoreWeaponHandling : MonoBehaviour
             unit != null && unit.data != null && !unit.data.Dead)
         {
             Debug.LogError("Weapon not connected to hands yet, connecting...");
-            Debug.LogError("HandLeftPos: " + leftHandRig.position);
+            Debug.LogError("HandLeftPos: " + leftHandRig?.position);
 
             // If the holdable has no left-hand target, this stays at the world origin and the hand
             // is moved there.
@@ -78,7 +78,7 @@ public class MoreWeaponHandling : MonoBehaviour
                 leftHandRig.position = leftHandTargetPos;
 
             Debug.LogError("HandLeftSupposedToBe: " + leftHandTargetPos);
-            Debug.LogError("HandRightPos: " + rightHandRig.position);
+            Debug.LogError("HandRightPos: " + rightHandRig?.position);
 
             // The right hand uses the same fallback: with no target, it goes to the world origin.
             Vector3 rightHandTargetPos = Vector3.zero;
