@@ -62,7 +62,7 @@ namespace StandIn
         // An object's tree became active (Awake, OnEnable) or inactive (OnDisable, coroutines end).
         internal static void Activation(GameObject go, bool nowActive)
         {
-            foreach (var t in Component.Tree(go.transform, true).Where(t => t.gameObject.activeSelf).ToArray())
+            foreach (var t in Live(go.transform).ToArray())
                 foreach (var c in t.gameObject.components.OfType<MonoBehaviour>().ToArray())
                 {
                     if (nowActive)
@@ -77,6 +77,10 @@ namespace StandIn
                     }
                 }
         }
+
+        // The object and what under it is active in itself, as Unity only wakes or sends to those.
+        static IEnumerable<Transform> Live(Transform t) =>
+            t.children.Where(c => c.gameObject.activeSelf).SelectMany(Live).Prepend(t);
 
         static IEnumerable<MonoBehaviour> Running() =>
             ActiveObjects()
@@ -128,12 +132,14 @@ namespace StandIn
             while (fixedTime + Time.fixedDeltaTime <= frameTime + 1e-6f)
             {
                 fixedTime += Time.fixedDeltaTime;
+                Time.time = fixedTime;
                 Time.deltaTime = Time.fixedDeltaTime;
                 Each("FixedUpdate");
                 foreach (var rb in ActiveObjects().SelectMany(g => g.components.OfType<Rigidbody>()))
                     rb.Simulate(Time.fixedDeltaTime);
                 ResumeCoroutines(true);
             }
+            Time.time = frameTime;
             Time.deltaTime = dt;
             StartPending();
             Each("Update");

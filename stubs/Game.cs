@@ -264,7 +264,7 @@ public class ProjectilesSpawnManager
         Vector3 spread, Vector3 targetPosition, Rigidbody targetRig, Vector3 velocity, ref TFBGames.Projectile spawned, bool isSpell, object weapon)
     {
         var go = Object.Instantiate(projectile, position, rotation);
-        spawned = new TFBGames.Projectile { gameObject = go, owner = owner, targetRig = targetRig };
+        spawned = new TFBGames.Projectile();
         return go;
     }
 }
@@ -327,8 +327,7 @@ namespace Landfall.TABS
     [Serializable]
     public class DatabaseEntity
     {
-        public DatabaseEntity(WorkshopContentType type) { ContentType = type; }
-        public WorkshopContentType ContentType;
+        public DatabaseEntity(WorkshopContentType type) { }
         public DatabaseID GUID;
         public string Name;
     }
@@ -356,15 +355,12 @@ namespace Landfall.TABS.Workshop
 
 namespace Landfall.TABS.GameState
 {
-    public enum GameStateType { Placement, Battle }
-
     // The game-state switch: tells every registered listener that placement or battle begins.
     public static class GameStateManager
     {
         internal static readonly List<GameStateListener> listeners = new List<GameStateListener>();
-        public static GameStateType State { get; private set; }
-        public static void EnterPlacementState() { State = GameStateType.Placement; Notify(l => l.OnEnterPlacementState()); }
-        public static void EnterBattleState() { State = GameStateType.Battle; Notify(l => l.OnEnterBattleState()); }
+        public static void EnterPlacementState() => Notify(l => l.OnEnterPlacementState());
+        public static void EnterBattleState() => Notify(l => l.OnEnterBattleState());
         static void Notify(Action<GameStateListener> call)
         {
             listeners.RemoveAll(l => !l);
@@ -382,5 +378,5 @@ namespace Landfall.TABS.GameState
 
 namespace TFBGames
 {
-    public class Projectile { public GameObject gameObject; public Unit owner; public Rigidbody targetRig; }
+    public class Projectile { }
 }

@@ -58,7 +58,7 @@ namespace Unity.Entities
 
 namespace UnityEngine.Rendering
 {
-    public struct RenderTargetIdentifier { public string name; public RenderTargetIdentifier(string name) { this.name = name; } }
+    public struct RenderTargetIdentifier { public RenderTargetIdentifier(string name) { } }
 
     public class CommandBuffer
     {
@@ -69,13 +69,12 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine.Rendering.PostProcessing
 {
-    public enum PostProcessEvent { BeforeTransparent, BeforeStack, AfterStack }
+    public enum PostProcessEvent { AfterStack }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class PostProcessAttribute : Attribute
     {
-        public readonly Type renderer;
-        public PostProcessAttribute(Type renderer, PostProcessEvent eventType, string menuItem, bool allowInSceneView = true) { this.renderer = renderer; }
+        public PostProcessAttribute(Type renderer, PostProcessEvent eventType, string menuItem, bool allowInSceneView = true) { }
     }
 
     [Serializable]
@@ -105,7 +104,6 @@ namespace UnityEngine.Rendering.PostProcessing
 
     public class PropertySheet
     {
-        public Shader shader;
         public MaterialPropertyBlock properties = new MaterialPropertyBlock();
     }
 
@@ -114,7 +112,7 @@ namespace UnityEngine.Rendering.PostProcessing
         readonly Dictionary<Shader, PropertySheet> sheets = new Dictionary<Shader, PropertySheet>();
         public PropertySheet Get(Shader shader)
         {
-            if (!sheets.TryGetValue(shader, out var sheet)) sheets[shader] = sheet = new PropertySheet { shader = shader };
+            if (!sheets.TryGetValue(shader, out var sheet)) sheets[shader] = sheet = new PropertySheet();
             return sheet;
         }
     }
@@ -197,7 +195,6 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public string GUID, Name, Version;
-        public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; Version = version; }
+        public BepInPlugin(string guid, string name, string version) { }
     }
 }

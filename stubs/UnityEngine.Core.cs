@@ -45,7 +45,6 @@ namespace UnityEngine
         [NonSerialized] internal bool active = true;
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -54,7 +53,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
@@ -107,7 +105,7 @@ namespace UnityEngine
         }
     }
 
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Sphere }
 
     public class Component : Object
     {
@@ -116,8 +114,6 @@ namespace UnityEngine
         public Transform transform => m_gameObject.transform;
         public override string name { get => m_gameObject.name; set => m_gameObject.name = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
         public Component GetComponentInChildren(Type type) => Tree(transform, false).SelectMany(t => t.gameObject.components).FirstOrDefault(c => c && type.IsInstanceOfType(c));
         public T[] GetComponentsInChildren<T>() => Tree(transform, false).SelectMany(t => t.gameObject.components).Where(c => c).OfType<T>().ToArray();
@@ -178,7 +174,6 @@ namespace UnityEngine
 
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(LossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p)
@@ -245,7 +240,11 @@ namespace UnityEngine
             while (!done)
             {
                 var top = stack.Peek();
-                if (!top.MoveNext())
+                bool more;
+                // As in Unity, an exception ends the coroutine and is logged.
+                try { more = top.MoveNext(); }
+                catch (Exception e) { Debug.LogException(e); done = true; return; }
+                if (!more)
                 {
                     stack.Pop();
                     if (stack.Count == 0) done = true;
@@ -283,7 +282,7 @@ namespace UnityEngine
         public static void LogException(Exception exception) => Console.WriteLine("Exception: " + exception);
     }
 
-    public enum KeyCode { None, L }
+    public enum KeyCode { L }
 
     public static class Input
     {

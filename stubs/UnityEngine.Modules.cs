@@ -9,31 +9,29 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Force, Acceleration }
 
     public class Rigidbody : Component
     {
         public Vector3 velocity, angularVelocity;
+        // Forces wait for the physics step, as in Unity.
+        [NonSerialized] Vector3 pendingVelocity, pendingAngularVelocity;
         public float mass = 1f, drag, angularDrag = 0.05f;
         public bool isKinematic, useGravity = true;
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public void MovePosition(Vector3 p) => position = p;
         public void MoveRotation(Quaternion q) => rotation = q;
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { if (!isKinematic) velocity += Change(force, mode); }
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { if (!isKinematic) angularVelocity += Change(torque, mode); }
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { if (!isKinematic) pendingVelocity += Change(force, mode); }
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { if (!isKinematic) pendingAngularVelocity += Change(torque, mode); }
 
-        Vector3 Change(Vector3 f, ForceMode mode) => mode switch
-        {
-            ForceMode.Force => f * (Time.fixedDeltaTime / mass),
-            ForceMode.Acceleration => f * Time.fixedDeltaTime,
-            ForceMode.Impulse => f / mass,
-            _ => f,
-        };
+        Vector3 Change(Vector3 f, ForceMode mode) => f * (mode == ForceMode.Force ? Time.fixedDeltaTime / mass : Time.fixedDeltaTime);
 
         internal void Simulate(float dt)
         {
             if (isKinematic) return;
+            velocity += pendingVelocity; angularVelocity += pendingAngularVelocity;
+            pendingVelocity = pendingAngularVelocity = Vector3.zero;
             if (useGravity) velocity += new Vector3(0, -9.81f, 0) * dt;
             velocity *= Mathf.Max(0, 1 - drag * dt);
             angularVelocity *= Mathf.Max(0, 1 - angularDrag * dt);
@@ -45,7 +43,7 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled = true, isTrigger;
+        public bool isTrigger;
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
     }
     public class SphereCollider : Collider { }
@@ -84,6 +82,12 @@ namespace UnityEngine
         public readonly HashSet<string> keywords = new HashSet<string>();
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
+        public Material(Material source) : this(source.shader)
+        {
+            name = source.name; color = source.color;
+            keywords.UnionWith(source.keywords);
+            colors = new Dictionary<string, Color>(source.colors);
+        }
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void SetColor(string property, Color value) => colors[property] = value;
         public Color GetColor(string property) => colors.TryGetValue(property, out var c) ? c : default;
@@ -95,11 +99,24 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled = true;
-        public Material[] materials = new Material[0];
+        Material[] slots = new Material[0];
+        // As in Unity, reading material(s) gives this renderer its own copy of each material it
+        // holds, made once, and returns a copy of the array.
+        [NonSerialized] readonly HashSet<Material> owned = new HashSet<Material>();
+        public Material[] materials
+        {
+            get
+            {
+                for (int i = 0; i < slots.Length; i++)
+                    if (slots[i] && !owned.Contains(slots[i])) owned.Add(slots[i] = new Material(slots[i]));
+                return (Material[])slots.Clone();
+            }
+            set => slots = (Material[])value.Clone();
+        }
         public Material material
         {
-            get => materials.Length > 0 ? materials[0] : null;
-            set { if (materials.Length == 0) materials = new Material[1]; materials[0] = value; }
+            get => materials.FirstOrDefault();
+            set { if (slots.Length == 0) slots = new Material[1]; slots[0] = value; }
         }
     }
     public class MeshRenderer : Renderer { }
@@ -130,7 +147,7 @@ namespace UnityEngine
         public LOD[] GetLODs() => lods;
     }
 
-    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
+    public enum DepthTextureMode { None = 0, Depth = 1 }
 
     public class Camera : Behaviour
     {
@@ -220,16 +237,11 @@ namespace UnityEngine.Playables
         internal Graph graph;
         internal class Graph { public string name; public bool playing; public readonly List<object> outputs = new List<object>(); }
         public static PlayableGraph Create(string name) => new PlayableGraph { graph = new Graph { name = name } };
-        public bool IsValid() => graph != null;
         public string GetEditorName() => graph?.name;
         public bool IsPlaying() => graph != null && graph.playing;
         public object GetOutput(int index) => graph.outputs[index];
         public void Play() => graph.playing = true;
-        public bool Connect<U, V>(U source, int sourceOutputPort, V destination, int destinationInputPort)
-        {
-            if (destination is UnityEngine.Animations.AnimationMixerPlayable m) m.mixer.inputs[destinationInputPort] = source;
-            return true;
-        }
+        public bool Connect<U, V>(U source, int sourceOutputPort, V destination, int destinationInputPort) => true;
     }
 }
 
@@ -239,30 +251,26 @@ namespace UnityEngine.Animations
 
     public struct AnimationClipPlayable
     {
-        public AnimationClip clip;
-        public static AnimationClipPlayable Create(PlayableGraph graph, AnimationClip clip) => new AnimationClipPlayable { clip = clip };
+        public static AnimationClipPlayable Create(PlayableGraph graph, AnimationClip clip) => new AnimationClipPlayable();
     }
 
     public struct AnimationMixerPlayable
     {
         internal Mixer mixer;
-        internal class Mixer { public object[] inputs; public float[] weights; public double duration, speed = 1; }
-        public static AnimationMixerPlayable Create(PlayableGraph graph, int inputCount) =>
-            new AnimationMixerPlayable { mixer = new Mixer { inputs = new object[inputCount], weights = new float[inputCount] } };
-        public void SetInputWeight(int input, float weight) => mixer.weights[input] = weight;
-        public void SetDuration(double value) => mixer.duration = value;
+        internal class Mixer { public double speed = 1; }
+        public static AnimationMixerPlayable Create(PlayableGraph graph, int inputCount) => new AnimationMixerPlayable { mixer = new Mixer() };
+        public void SetInputWeight(int input, float weight) { }
+        public void SetDuration(double value) { }
         public void SetSpeed(double value) => mixer.speed = value;
         public double GetSpeed() => mixer.speed;
-        public object GetInput(int index) => mixer.inputs[index];
     }
 
     public class AnimationPlayableOutput
     {
-        public Animator target;
         public object source;
         public static AnimationPlayableOutput Create(PlayableGraph graph, string name, Animator target)
         {
-            var output = new AnimationPlayableOutput { target = target };
+            var output = new AnimationPlayableOutput();
             graph.graph.outputs.Add(output);
             return output;
         }

@@ -146,8 +146,7 @@ public class PluginTests : Scene
         var indexer = prop.AddComponent<LodGroupMaterialIndexer>();
         var body = Obj("Body", prop.transform, typeof(MeshFilter), typeof(MeshRenderer));
         body.GetComponent<MeshFilter>().mesh = new Mesh { subMeshCount = 4 };
-        var mats = new[] { new Material(null), new Material(null) };
-        body.GetComponent<MeshRenderer>().materials = mats;
+        body.GetComponent<MeshRenderer>().materials = new[] { new Material((Shader)null), new Material((Shader)null) };
         Obj("LeftHand", prop.transform, typeof(MeshRenderer));
         Obj("Sparks", prop.transform, typeof(ParticleSystemRenderer));
 
@@ -157,7 +156,7 @@ public class PluginTests : Scene
         var lod = Assert.Single(lods.GetLODs());
         Assert.Equal(new Renderer[] { body.GetComponent<MeshRenderer>() }, lod.renderers);
         Assert.Equal(new[] { 0, 1 }, indexer.IndexedMaterials.Select(m => m.lod0Index));
-        Assert.All(indexer.IndexedMaterials, m => Assert.Same(mats[0], m.material));
+        Assert.All(indexer.IndexedMaterials, m => Assert.Same(body.GetComponent<MeshRenderer>().material, m.material));
     }
 
     [Fact]

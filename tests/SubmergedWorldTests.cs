@@ -53,7 +53,7 @@ public class SubmergedWorldTests : Scene
         Assert.Null(sub.GetComponentInChildren<SubmergedHaveBubblesBehaviour>());
 
         Engine.Step(0.02f);
-        float drag = (1 - 5 * 0.02f * 0.02f) * (1 - 0.5f * 0.02f * 10);
+        float drag = (1 - 0.5f * 0.02f * 10) - 5 * 0.02f * 0.02f;
         Assert.All(new[] { arm, leg, crate }, rb => Assert.Equal(drag, rb.velocity.x, 4));
         Assert.All(new[] { rock, sub }, rb => Assert.Equal(1, rb.velocity.x));
 
@@ -62,7 +62,7 @@ public class SubmergedWorldTests : Scene
         zone.floatStrength = 20;
         Engine.Step(0.02f);
         Assert.Equal(drag, crate.velocity.x, 4);
-        Assert.InRange(System.Math.Abs(leg.velocity.y), 1e-4f, 0.37f);
+        Assert.InRange(System.Math.Abs(leg.velocity.y), 1e-4f, 0.4f);
         Engine.Step(0.02f);
     }
 

@@ -29,8 +29,11 @@ public class VisualTests : Scene
         var root = new GameObject("unit");
         var glow = Obj("glow", root.transform, typeof(GlowEffect)).GetComponent<GlowEffect>();
         glow.maxEmmision = 2;
-        var body = Painted(glow.transform, "body", new Color(0.5f, 0.2f, 0.2f));
-        var other = Painted(root.transform, "other", new Color(0, 0, 1));
+        var asset = Painted(glow.transform, "body", new Color(0.5f, 0.2f, 0.2f));
+        Painted(root.transform, "other", new Color(0, 0, 1));
+        var twin = Object.Instantiate(root);
+        Material Body(GameObject unit, int i = 0) => unit.GetComponentsInChildren<Renderer>()[i].material;
+        var body = Body(root); var other = Body(root, 1);
         Engine.Step();
         Assert.False(glow.inited);
         Assert.Empty(body.keywords);
@@ -41,6 +44,8 @@ public class VisualTests : Scene
         Same(new Color(2, 2, 2), body.GetColor("_EmissionColor"));
         Assert.Contains("_EMISSION", body.keywords);
         Same(new Color(0, 0, 1), other.color);
+        Same(new Color(0.5f, 0.2f, 0.2f), Body(twin).color);
+        Same(new Color(0.5f, 0.2f, 0.2f), asset.color);
 
         glow.currentValue = 0.5f;
         Engine.Step();
@@ -80,11 +85,15 @@ public class VisualTests : Scene
     {
         var go = new GameObject("mesh");
         go.SetActive(false);
-        go.AddComponent<MeshRenderer>().materials = new[] { new Material(null), new Material(null) };
+        var shared = new Material((Shader)null);
+        go.AddComponent<MeshRenderer>().materials = new[] { shared, new Material((Shader)null) };
         go.AddComponent<ChangeShader>().shaderName = "Sprites/Default";
+        var other = Obj("other", null, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+        other.material = shared;
         go.SetActive(true);
         Engine.Step();
         Assert.All(go.GetComponent<MeshRenderer>().materials, m => Assert.Equal("Sprites/Default", m.shader.name));
+        Assert.Null(other.material.shader);
     }
 
     [Fact]
