@@ -83,9 +83,9 @@ public class FlyingTests : Scene
         var (dragon, me) = Dragon(new Vector3(0, 0, 45));
         var group = new[] { Enemy(20, 40), Enemy(21, 40), Enemy(20, 41) };
         Enemy(-20, 40);
-        me.data.targetData = group[0].data;
         Engine.Step();
         GameStateManager.EnterBattleState();
+        me.data.targetData = group[0].data;
 
         Engine.Step();
         Near(new Vector3(20, 0, 40), dragon.GetCrowdTarget());
@@ -117,9 +117,10 @@ public class FlyingTests : Scene
     public void DragonOnlyGoesIdleWhenNoEnemyScores()
     {
         var (dragon, me) = Dragon(Vector3.zero);
-        me.data.targetData = Enemy(80, 0).data;
+        var enemy = Enemy(80, 0);
         Engine.Step();
         GameStateManager.EnterBattleState();
+        me.data.targetData = enemy.data;
         Engine.Step();
         Assert.IsType<StayIdle>(me.api.CurrentTargetingType);
         Near(Vector3.zero, dragon.smoothTarget);
@@ -176,12 +177,12 @@ public class FlyingTests : Scene
         rb.useGravity = false;
         var segment = go.GetComponent<SmartDragonSegement>();
         GameStateManager.EnterPlacementState();
-        Engine.Step();
+        Engine.Step(0.02f);
         Near(Vector3.zero, rb.position);
         Assert.NotNull(go.GetComponent<ConfigurableJoint>());
 
         GameStateManager.EnterBattleState();
-        Engine.Step();
+        Engine.Step(0.02f);
         Assert.Null(go.GetComponent<ConfigurableJoint>());
         Assert.False(rb.useGravity);
         Assert.Equal(0.5f * 12 + 5 * 1.5f, segment.rotationSpeed);
@@ -189,7 +190,7 @@ public class FlyingTests : Scene
 
         part.transform.position = new Vector3(0, 0, 0.15f);
         part.velocity = new Vector3(0, 0, 50);
-        Engine.Step();
+        Engine.Step(0.02f);
         Near(new Vector3(0, 0, 0.15f), rb.position);
     }
 

@@ -91,6 +91,7 @@ public class PluginTests : Scene
     [Fact]
     public void BundleAssetsAreRegisteredByKind()
     {
+        exceptionExpected = true;
         Game();
         var faction = new Faction { name = "Sea" };
         faction.Init(new DatabaseID(7, 6));

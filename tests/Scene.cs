@@ -21,7 +21,14 @@ public abstract class Scene : IDisposable
         Console.SetOut(log);
     }
 
-    public void Dispose() => Console.SetOut(console);
+    // A test whose log may hold an exception says so here; any other exception fails it.
+    protected bool exceptionExpected;
+
+    public void Dispose()
+    {
+        Console.SetOut(console);
+        Assert.True(exceptionExpected || !log.ToString().Contains("Exception: "), "Unexpected exception in the log:\n" + log);
+    }
 
     // A unit as the game builds one: data, main rig, api, health and a rig holder on its root.
     protected static Unit MakeUnit(string name, Team team, Vector3 position)

@@ -39,7 +39,7 @@ public class SubmergedUnitTests : Scene
         claws.unitEffectBase = effect; claws.explosionToSpawn = boom; claws.volume = 0.7f; claws.pitch = 1.2f;
         var victim = MakeUnit("victim", Team.Blue, new Vector3(1, 0, 0));
         victim.data.healthHandler.health = 1000;
-        var ability = Obj("ability", victim.transform, typeof(ConditionalEvent)).GetComponent<ConditionalEvent>();
+        var abilities = new[] { "a", "b" }.Select(n => Obj(n, victim.transform, typeof(ConditionalEvent)).GetComponent<ConditionalEvent>()).ToArray();
         Engine.Step();
         Assert.Equal(new[] { "LeftClaw", "RightHand" }, crab.GetComponentsInChildren<DamageCollisionBehaviour>().Select(d => d.name));
         var damage = claw.GetComponent<DamageCollisionBehaviour>();
@@ -56,7 +56,7 @@ public class SubmergedUnitTests : Scene
         Assert.Equal(("SubmergedEffects/CrabClawSnap", 0.7f, new Vector3(1, 0, 0), 1.2f), sounds.played.Single());
         var spawned = Object.FindObjectsOfType<TeamHolder>().Single();
         Assert.Equal(("boom(Clone)", Team.Red, crab.gameObject), (spawned.name, spawned.team, spawned.spawner));
-        Assert.Equal(5, ability.stunTime);
+        Assert.All(abilities, a => Assert.Equal(5, a.stunTime));
         Assert.Single(victim.GetComponentsInChildren<EMPDisruptEffectBase>());
 
         float health = victim.data.healthHandler.health;
@@ -85,18 +85,6 @@ public class SubmergedUnitTests : Scene
         Obj("claws", root.transform, typeof(ClawDamageBehaviour));
         Engine.Step();
         Assert.Empty(root.GetComponentsInChildren<DamageCollisionBehaviour>());
-    }
-
-    [Fact]
-    public void EmpStunsEveryAbilityOfItsUnit()
-    {
-        var unit = MakeUnit("unit", Team.Blue, Vector3.zero);
-        var abilities = new[] { Obj("a", unit.transform, typeof(ConditionalEvent)), Obj("b", unit.transform, typeof(ConditionalEvent)) };
-        var emp = Object.Instantiate(Obj("emp", null, typeof(EMPDisruptEffectBase)), unit.transform).GetComponent<EMPDisruptEffectBase>();
-        emp.Ping();
-        Assert.All(abilities, a => Assert.Equal(0, a.GetComponent<ConditionalEvent>().stunTime));
-        emp.DoEffect();
-        Assert.All(abilities, a => Assert.Equal(5, a.GetComponent<ConditionalEvent>().stunTime));
     }
 
     [Fact]

@@ -64,6 +64,8 @@ public class SubmergedWorldTests : Scene
         Assert.Equal(drag, crate.velocity.x, 4);
         Assert.InRange(System.Math.Abs(leg.velocity.y), 1e-4f, 0.4f);
         Engine.Step(0.02f);
+        var floated = typeof(UnderwaterFloatZone).GetField("bodies", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        Assert.Equal(new[] { leg }, (List<Rigidbody>)floated.GetValue(zone));
     }
 
     [Fact]
@@ -139,7 +141,8 @@ public class SubmergedWorldTests : Scene
         for (int i = 0; i < 4; i++) { Engine.Step(); counts.Add(naval.spawnParent.childCount); Engine.Run(0.99f); }
         Assert.Equal(new[] { 4, 8, 10, 10 }, counts);
         var farthest = Enumerable.Range(0, 10).Max(i => Vector3.Distance(spawner.transform.position, naval.spawnParent.GetChild(i).position));
-        Assert.InRange(farthest, 1, local ? 20 : 10);
+        // Scaled by 2 in local space: ten points all within 10 of the centre would be a 1 in 8^10 chance.
+        Assert.InRange(farthest, local ? 10 : 1, local ? 20 : 10);
     }
 
     [Fact]
@@ -236,7 +239,12 @@ public class SubmergedWorldTests : Scene
         Assert.Equal(sequence, looping.GetComponent<AudioSource>().played.Count);
 
         var empty = Ambient(true);
+        var clip = empty.audioClips[0];
         empty.audioClips.Clear();
         Engine.Run(0.5f);
+        Assert.Empty(empty.GetComponent<AudioSource>().played);
+        empty.audioClips.Add(clip);
+        Engine.Step();
+        Assert.Equal(new[] { clip }, empty.GetComponent<AudioSource>().played);
     }
 }

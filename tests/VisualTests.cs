@@ -122,7 +122,13 @@ public class VisualTests : Scene
         Engine.Run(0.4f);
         Assert.False(first);
         DebugUtils.QuickCircle(new Vector3(7, 0, 0), Color.cyan, 1, 0.3f);
-        Assert.True(Sphere(7).activeSelf);
+        var seven = Sphere(7);
+        Assert.True(seven.activeSelf);
+        // The new sphere fills the slot just used, so it comes round again after a full ring.
+        for (int i = 1; i < DebugUtils.PoolSize; i++) DebugUtils.QuickCircle(new Vector3(1000 + i, 0, 0), Color.cyan, 1, 0.3f);
+        Assert.Same(seven, Sphere(7));
+        DebugUtils.QuickCircle(new Vector3(2000, 0, 0), Color.cyan, 1, 0.3f);
+        Assert.Same(seven, Sphere(2000));
     }
 
     [Fact]
