@@ -62,9 +62,11 @@ public class SubmergedWorldTests : Scene
         zone.floatStrength = 20;
         Engine.Step(0.02f);
         Assert.Equal(drag, crate.velocity.x, 4);
-        Assert.InRange(System.Math.Abs(leg.velocity.y), 1e-4f, 0.4f);
+        const System.Reflection.BindingFlags hidden = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+        var phase = ((Dictionary<Rigidbody, float>)typeof(UnderwaterFloatZone).GetField("phaseOffset", hidden).GetValue(zone))[leg];
+        Assert.Equal(Mathf.Sin(0.04f + phase) * 20 * 0.02f, leg.velocity.y, 5);
         Engine.Step(0.02f);
-        var floated = typeof(UnderwaterFloatZone).GetField("bodies", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        var floated = typeof(UnderwaterFloatZone).GetField("bodies", hidden);
         Assert.Equal(new[] { leg }, (List<Rigidbody>)floated.GetValue(zone));
     }
 

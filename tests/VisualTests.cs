@@ -201,7 +201,8 @@ public class VisualTests : Scene
         animal.rb.useGravity = false;
         if (armature) animal.armature = Obj("armature", go.transform).transform;
         animal.speciesKey = key; animal.speedMultiplier = 2;
-        animal.wanderRadius = 5; animal.wanderSpeed = 10; animal.turnSpeed = 5;
+        // A radius far above the reach distance: a wander point already within reach, which ends the walk at once, is then a 1 in 10^6 chance.
+        animal.wanderRadius = 50; animal.wanderSpeed = 10; animal.turnSpeed = 5;
         animal.baseWanderTime = 1; animal.minReachDistance = 0.5f; animal.maxWanderTime = 2;
         go.SetActive(true);
         return animal;
