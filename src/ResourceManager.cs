@@ -94,14 +94,14 @@ public class ResourceManager
         {
             Debug.LogError($"hmmm? no asset path for:{path}... thats crazy... maybe its embedded?");
 
-            // Only an exact name match counts as embedded, and the returned path is still the
-            // on-disk path.
+            // Only an exact name match counts as embedded, and the embedded name becomes the
+            // path, as in GetAllResources.
             if (EmbeddedResourceManager.Instance.paths.Any(n => n == assetName))
             {
                 Debug.Log("Phew... it is embedded");
                 return new Resource()
                 {
-                    path = path,
+                    path = assetName,
                     isEmbedded = true
                 };
             }

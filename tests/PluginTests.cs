@@ -84,8 +84,12 @@ public class PluginTests : Scene
             // No bundle is embedded in the plug-in today.
             Assert.Empty(EmbeddedResourceManager.Instance.SearchPath(".bundle"));
             Assert.Null(EmbeddedResourceManager.Instance.GetFile("x.bundle"));
+
+            EmbeddedResourceManager.Instance.paths = new[] { "inside.bundle" };
+            var embedded = ResourceManager.GetResource("inside.bundle");
+            Assert.Equal(("inside.bundle", true), (embedded.path, embedded.isEmbedded));
         }
-        finally { File.Delete(path); }
+        finally { File.Delete(path); EmbeddedResourceManager.Instance.paths = typeof(Mod).Assembly.GetManifestResourceNames(); }
     }
 
     [Fact]

@@ -106,7 +106,7 @@ public class SubmergedUnitTests : Scene
         unit.data.targetData = MakeUnit("target", Team.Red, Vector3.one).data;
         Engine.Step(0.05f);
         Assert.Equal((0.98f, 0.98f, 0.98f), (ranged.internalCounter, melee.internalCounter, condition.counter));
-        Near(new Vector3(0.05f, 0, 0), unit.data.mainRig.velocity);
+        Near(new Vector3(9, 0, 0), unit.data.mainRig.velocity);
         Engine.Step(0.02f);
         Assert.Equal(0.98f, ranged.internalCounter);
     }
@@ -274,7 +274,7 @@ public class SubmergedUnitTests : Scene
         hybrid.GetComponent<Rigidbody>().isKinematic = true;
         Engine.Step();
         Near(new Vector3(1, 2, 3), left.position);
-        Near(Vector3.zero, right.position);
+        Near(new Vector3(5, 5, 5), right.position);
 
         unit.data.Dead = true;
         grip.position = new Vector3(9, 9, 9);

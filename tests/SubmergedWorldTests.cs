@@ -102,6 +102,7 @@ public class SubmergedWorldTests : Scene
         spear.SetActive(true);
 
         Engine.Step();
+        Near(new Vector3(0, 0, 18.5f), spear.GetComponent<MoveTransform>().velocity);
         var rope = spear.GetComponent<LineRenderer>();
         Assert.Equal(10, rope.positionCount);
         Near(spear.transform.position + new Vector3(0, 0, -1), rope.GetPosition(0));

@@ -125,11 +125,10 @@ namespace SubmergedCustomScripts
             var allRigs = dataHandler.allRigs.AllRigs;
             for (int i = 0; i < allRigs.Length; i++)
             {
-                // Velocity is multiplied, not reduced by a fixed amount. At 60 frames per second
-                // the factor is 0.1 × 0.0167 ≈ 0.0017, so each tick leaves well under one percent
-                // of the previous speed.
-                allRigs[i].velocity *= velocitySlowAmount * Time.deltaTime;
-                allRigs[i].angularVelocity *= velocitySlowAmount * Time.deltaTime;
+                // Each tick removes velocitySlowAmount of the speed: with 0.1, a tick leaves 90
+                // percent, about 20 times a second whatever the frame rate.
+                allRigs[i].velocity *= 1f - velocitySlowAmount;
+                allRigs[i].angularVelocity *= 1f - velocitySlowAmount;
             }
         }
 

@@ -67,9 +67,9 @@ public class MoreWeaponHandling : MonoBehaviour
             Debug.LogError("Weapon not connected to hands yet, connecting...");
             Debug.LogError("HandLeftPos: " + leftHandRig?.position);
 
-            // If the holdable has no left-hand target, this stays at the world origin and the hand
-            // is moved there.
-            Vector3 leftHandTargetPos = Vector3.zero;
+            // If the holdable has no left-hand target, this stays at the hand's own position and
+            // the hand stays where it is.
+            Vector3 leftHandTargetPos = leftHandRig != null ? leftHandRig.position : Vector3.zero;
             Transform leftHand = holdable.holdableData.leftHand;
             if (leftHand != null)
                 leftHandTargetPos = leftHand.transform.position;
@@ -80,8 +80,8 @@ public class MoreWeaponHandling : MonoBehaviour
             Debug.LogError("HandLeftSupposedToBe: " + leftHandTargetPos);
             Debug.LogError("HandRightPos: " + rightHandRig?.position);
 
-            // The right hand uses the same fallback: with no target, it goes to the world origin.
-            Vector3 rightHandTargetPos = Vector3.zero;
+            // The right hand uses the same fallback: with no target, it stays where it is.
+            Vector3 rightHandTargetPos = rightHandRig != null ? rightHandRig.position : Vector3.zero;
             Transform rightHand = holdable.holdableData.rightHand;
             if (rightHand != null)
                 rightHandTargetPos = rightHand.transform.position;

@@ -84,7 +84,7 @@ public class ReturningProjectileBehaviour : MonoBehaviour
         {
             // Slow down the object over time
             moveTransform.velocity = Vector3.Lerp(moveTransform.velocity, Vector3.zero,
-                Time.fixedDeltaTime * slowdownRate);
+                Time.deltaTime * slowdownRate);
 
             // Check current speed instead of distance to trigger the return
             if (currentVelocity < returnTriggerSpeed)
