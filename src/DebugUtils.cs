@@ -55,9 +55,9 @@ public static class DebugUtils
         var rend = go.GetComponent<Renderer>();
         if (rend != null)
         {
-            // Each use gets its own new material, so the color the caller sets applies to this
-            // sphere alone.
-            rend.material = new Material(Shader.Find("Sprites/Default"));
+            // Reading material gives this sphere its own copy once, and later uses reuse it, so
+            // the color the caller sets applies to this sphere alone.
+            rend.material.shader = Shader.Find("Sprites/Default");
         }
         return go;
     }

@@ -71,6 +71,7 @@ public class GlowEffect : MonoBehaviour
             elapsedTime += Time.deltaTime;
             yield return null;
         }
+        currentValue = 1f;
 
         if (animationEndDelay == 0)
         {

@@ -43,11 +43,12 @@ public class SnakeSegment : MonoBehaviour
             float dist = Vector3.Distance(targetHistory[i], targetHistory[i + 1]);
             accumulatedDistance += dist;
 
-            // With points 0.3 apart and spacing 0.8, the sum reaches 0.9 at i=2, so history[2],
-            // which lies 0.6 along the path, is chosen and entries after history[3] are dropped.
+            // With points 0.3 apart and spacing 0.8, the sum reaches 0.9 at i=2, so the point 0.2
+            // past history[2] toward history[3], 0.8 along the path, is chosen and entries after
+            // history[3] are dropped.
             if (accumulatedDistance >= followSpacing)
             {
-                pointToReach = targetHistory[i];
+                pointToReach = Vector3.MoveTowards(targetHistory[i], targetHistory[i + 1], followSpacing - (accumulatedDistance - dist));
                 foundPoint = true;
 
                 // Clean up history behind us to prevent memory bloat
