@@ -63,6 +63,7 @@ public class PluginTests : Scene
     public void ResourcesAreFoundByFilterAndResolvedByName()
     {
         var path = Write("lookup.bundle", new Dictionary<string, Object>());
+        var names = EmbeddedResourceManager.Instance.paths;
         try
         {
             var all = ResourceManager.GetAllResources();
@@ -89,7 +90,7 @@ public class PluginTests : Scene
             var embedded = ResourceManager.GetResource("inside.bundle");
             Assert.Equal(("inside.bundle", true), (embedded.path, embedded.isEmbedded));
         }
-        finally { File.Delete(path); EmbeddedResourceManager.Instance.paths = typeof(Mod).Assembly.GetManifestResourceNames(); }
+        finally { File.Delete(path); EmbeddedResourceManager.Instance.paths = names; }
     }
 
     [Fact]
