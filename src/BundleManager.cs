@@ -95,15 +95,15 @@ public class BundleManager
         // Initialised with a fixed ID before any unit is appended to it.
         debugFaction.Init(new Landfall.TABS.DatabaseID(-1, 487454187));
 
-        System.Reflection.FieldInfo factionsInfos = typeof(LandfallContentDatabase).GetField("m_factions", BindingFlags.NonPublic | BindingFlags.Instance);
-        var facitons = (factionsInfos.GetValue(ContentDatabase.Instance().LandfallContentDatabase) as Dictionary<Landfall.TABS.DatabaseID, Faction>);
-        facitons.Add(debugFaction.Entity.GUID, debugFaction);
+        FieldInfo factionsInfo = typeof(LandfallContentDatabase).GetField("m_factions", BindingFlags.NonPublic | BindingFlags.Instance);
+        var factions = factionsInfo.GetValue(ContentDatabase.Instance().LandfallContentDatabase) as Dictionary<Landfall.TABS.DatabaseID, Faction>;
+        factions.Add(debugFaction.Entity.GUID, debugFaction);
 
 
         // Reflection handles to private members are looked up once here and reused for every asset
         // in every bundle.
-        System.Reflection.FieldInfo entityField = typeof(UnitBlueprint).GetField("m_entity", BindingFlags.NonPublic | BindingFlags.Instance);
-        System.Reflection.FieldInfo nonStreamableField = typeof(AssetLoader).GetField("m_nonStreamableAssets", BindingFlags.NonPublic | BindingFlags.Instance);
+        FieldInfo entityField = typeof(UnitBlueprint).GetField("m_entity", BindingFlags.NonPublic | BindingFlags.Instance);
+        FieldInfo nonStreamableField = typeof(AssetLoader).GetField("m_nonStreamableAssets", BindingFlags.NonPublic | BindingFlags.Instance);
         FieldInfo unitBlueprintsInfo = typeof(LandfallContentDatabase).GetField("m_unitBlueprints", BindingFlags.Instance | BindingFlags.NonPublic);
         var unitBlueprintsDictionary = unitBlueprintsInfo.GetValue(ContentDatabase.Instance().LandfallContentDatabase) as Dictionary<Landfall.TABS.DatabaseID, UnitBlueprint>;
         // The blueprint with this fixed ID is the template cloned for each loose GameObject asset.
@@ -136,7 +136,7 @@ public class BundleManager
                         {
                             continue;
                         }
-                        Landfall.TABS.DatabaseID dbId2 = dbId.Value;
+                        Landfall.TABS.DatabaseID databaseId = dbId.Value;
                         string classType = gameObject.GetComponent<IDatabaseEntity>().GetType().Name;
 
 
@@ -147,13 +147,13 @@ public class BundleManager
                         // out by ID. Dictionary.Add throws on an ID already present, so a
                         // duplicate ends this asset in the catch below before any blueprint is
                         // made.
-                        streamable.Add(dbId2, gameObject);
+                        streamable.Add(databaseId, gameObject);
 
 
                         // Every registered GameObject, whatever its kind, gets its own blueprint
                         // cloned from the template. The clone is cleared of weapon and props, so
                         // it only carries what the switch below assigns.
-                        var newBlueprint = (UnitBlueprint)GameObject.Instantiate(baseBlueprint);
+                        var newBlueprint = GameObject.Instantiate(baseBlueprint);
 
             
                         newBlueprint.RightWeapon = null;
@@ -180,15 +180,15 @@ public class BundleManager
                                 var projectilesDictionary = projectilesInfo.GetValue(contentDB) as Dictionary<Landfall.TABS.DatabaseID, GameObject>;
                                 if (projectilesDictionary != null)
                                 {
-                                    projectilesDictionary.Add(dbId2, gameObject);
+                                    projectilesDictionary.Add(databaseId, gameObject);
                                 }
                                 break;
                             case "WeaponItem":
                                 FieldInfo weaponsInfo = typeof(LandfallContentDatabase).GetField("m_weapons", BindingFlags.Instance | BindingFlags.NonPublic);
-                                var weaponsDictinoary = weaponsInfo.GetValue(contentDB) as Dictionary<Landfall.TABS.DatabaseID, GameObject>;
-                                if (weaponsDictinoary != null)
+                                var weaponsDictionary = weaponsInfo.GetValue(contentDB) as Dictionary<Landfall.TABS.DatabaseID, GameObject>;
+                                if (weaponsDictionary != null)
                                 {
-                                    weaponsDictinoary.Add(dbId2, gameObject);
+                                    weaponsDictionary.Add(databaseId, gameObject);
                                 }
                                 // A weapon is placed in the new blueprint's right hand.
                                 newBlueprint.RightWeapon = gameObject;
@@ -198,7 +198,7 @@ public class BundleManager
                                 var unitsDictionary = unitsInfo.GetValue(contentDB) as Dictionary<Landfall.TABS.DatabaseID, GameObject>;
                                 if (unitsDictionary != null)
                                 {
-                                    unitsDictionary.Add(dbId2, gameObject);
+                                    unitsDictionary.Add(databaseId, gameObject);
                                 }
                                 // A unit base replaces the template's base on the new blueprint.
                                 newBlueprint.UnitBase = gameObject;
@@ -208,7 +208,7 @@ public class BundleManager
                                 var propsDictionary = propInfo.GetValue(contentDB) as Dictionary<Landfall.TABS.DatabaseID, GameObject>;
                                 if (propsDictionary != null)
                                 {
-                                    propsDictionary.Add(dbId2, gameObject);
+                                    propsDictionary.Add(databaseId, gameObject);
                                 }
                                 // A prop has its LOD and material indexing rebuilt first, then
                                 // becomes the blueprint's only prop.
@@ -256,8 +256,8 @@ public class BundleManager
                         Faction faction = ba.GetAsset() as Faction;
                         string name = ba.GetName();
                         var factionField = typeof(LandfallContentDatabase).GetField("m_factions", BindingFlags.Instance | BindingFlags.NonPublic);
-                        var dumbFactions = (factionField?.GetValue(ContentDatabase.Instance().LandfallContentDatabase)) as Dictionary<Landfall.TABS.DatabaseID, Faction>;
-                        dumbFactions?.Add(ba.GetDatabaseEntity().GUID, faction);
+                        var factionsDictionary = (factionField?.GetValue(ContentDatabase.Instance().LandfallContentDatabase)) as Dictionary<Landfall.TABS.DatabaseID, Faction>;
+                        factionsDictionary?.Add(ba.GetDatabaseEntity().GUID, faction);
                         Debug.Log(JsonUtility.ToJson(faction));
                     }
                     // A bundled sound bank is not registered itself; its categories are appended
@@ -297,7 +297,7 @@ public class BundleManager
                             .Where(n => !n.name.Contains("Hand") && !(n as ParticleSystemRenderer)).ToArray();
 
         var item = asset.GetComponent<Landfall.TABS.CharacterItem>();
-        if ((bool)item)
+        if (item)
         {
 
             // Counts submeshes on active mesh filters that have an enabled MeshRenderer, plus
