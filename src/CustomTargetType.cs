@@ -30,7 +30,7 @@ public class CustomTargetType : MonoBehaviour
 
     // Checks if all the required variables are initialized
     // If they are not, we can't use this component
-    private bool IssInitialized()
+    private bool IsInitialized()
     {
         // Setup runs only once, on the first call that finds every reference ready, not in Start;
         // later calls return at once.
@@ -58,7 +58,7 @@ public class CustomTargetType : MonoBehaviour
     public void GoToTarget(Vector3 target)
     {
         // Check if all references are valid
-        if (!IssInitialized()) return;
+        if (!IsInitialized()) return;
 
         GoIdle();
         
@@ -79,7 +79,7 @@ public class CustomTargetType : MonoBehaviour
     public void GoIdle()
     {
         // Check if all references are valid
-        if (!IssInitialized()) return;
+        if (!IsInitialized()) return;
         if (isIdle) return;
         unit.api.SetTargetingType(default(StayIdle));
         isIdle = true;
@@ -88,7 +88,7 @@ public class CustomTargetType : MonoBehaviour
     public void GoNormal()
     {
         // Check if all references are valid
-        if (!IssInitialized()) return;
+        if (!IsInitialized()) return;
         if (!isIdle) return;
         this.unit.api.SetTargetingType(lastTargetType);
         isIdle = false;

@@ -27,7 +27,7 @@ public class MovingAnimal : MonoBehaviour
     [Header("Connections")]
     public Rigidbody rb;
 
-    private Vector3 pointToWonderTo;
+    private Vector3 pointToWanderTo;
 
     public void Start()
     {
@@ -48,8 +48,8 @@ public class MovingAnimal : MonoBehaviour
         {
             // The point lies inside a sphere, so it may be above or below the animal as well as
             // beside it.
-            pointToWonderTo = transform.position + (Random.insideUnitSphere * wanderRadius);
-            yield return GoTo(pointToWonderTo);
+            pointToWanderTo = transform.position + (Random.insideUnitSphere * wanderRadius);
+            yield return GoTo(pointToWanderTo);
             rb.velocity = Vector3.zero;
             rb.angularVelocity = Vector3.zero;
             // The wait is base plus or minus a random amount, floored at 0. Base 2 and random 3
@@ -88,9 +88,9 @@ public class MovingAnimal : MonoBehaviour
     {
         if (!Application.isPlaying) return;
         Gizmos.color = Color.red;
-        Gizmos.DrawSphere(pointToWonderTo, 0.3f);
+        Gizmos.DrawSphere(pointToWanderTo, 0.3f);
 
         Gizmos.color = Color.yellow;
-        Gizmos.DrawLine(transform.position, pointToWonderTo);
+        Gizmos.DrawLine(transform.position, pointToWanderTo);
     }
 }

@@ -60,7 +60,7 @@ public class SmartDragonSegement : GameStateListener
         if (!staticFollowing) return;
         if (connectedPart == null) return;
 
-        //  grbaab velocity
+        // grab velocity
         velocity = connectedPart.velocity.magnitude;
 
         // auto compute rotationSpeed
@@ -77,7 +77,7 @@ public class SmartDragonSegement : GameStateListener
             rotationSpeed = Mathf.Max(minAutoRotationSpeed, derived);
         }
 
-        // wrow towards connectedPart's position
+        // move towards connectedPart's position
         Vector3 dirToConnected = (connectedPart.position - rb.position);
         float distance = dirToConnected.magnitude;
 

@@ -110,9 +110,9 @@ namespace SubmergedCustomScripts
             // Reduce abilities cooldown
             foreach (ConditionalEvent conditionalEvent in unit.GetComponentsInChildren<ConditionalEvent>())
             {
-                foreach (ConditionalEventInstance condtionalEventInstance in conditionalEvent.events)
+                foreach (ConditionalEventInstance conditionalEventInstance in conditionalEvent.events)
                 {
-                    foreach (EventCondition eventCondition in condtionalEventInstance.conditions)
+                    foreach (EventCondition eventCondition in conditionalEventInstance.conditions)
                     {
                         // Each tick subtracts reduceAmount. At the defaults that is 0.02 about 20
                         // times a second, roughly 0.4 per second on every condition counter.

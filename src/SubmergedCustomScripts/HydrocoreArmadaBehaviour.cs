@@ -106,16 +106,16 @@ namespace SubmergedCustomScripts
 
             float distance = Vector3.Distance(rootUnit.data.mainRig.position, targetUnit.data.mainRig.position);
 
-            var shootPositionTransform = shootPosition.transform.position;
+            var shootWorldPosition = shootPosition.transform.position;
 
             if (counter >= cooldown)
             {
                 // Reset to zero, so any overshoot past the cooldown is dropped.
                 counter = 0;
 
-                Instantiate(shootIndication, shootPositionTransform, Quaternion.identity, null);
+                Instantiate(shootIndication, shootWorldPosition, Quaternion.identity, null);
 
-                ServiceLocator.GetService<SoundPlayer>().PlaySoundEffect(soundEffect, volume, shootPositionTransform, default, default, pitch);
+                ServiceLocator.GetService<SoundPlayer>().PlaySoundEffect(soundEffect, volume, shootWorldPosition, default, default, pitch);
 
                 // The boundary is inclusive: a target exactly 15 away counts as close.
                 if (distance <= rangeChangeMin)
@@ -123,15 +123,15 @@ namespace SubmergedCustomScripts
                     // Direction from the muzzle to the target's main rig, taken before spawning.
                     // Multiplied by closeProjectileForce (5000 by default), it becomes the added
                     // force.
-                    Vector3 vector = (targetUnit.data.mainRig.position - shootPositionTransform).normalized;
+                    Vector3 vector = (targetUnit.data.mainRig.position - shootWorldPosition).normalized;
 
-                    var proj = ShootProjectile(projectileClose, targetUnit, shootPositionTransform);
+                    var proj = ShootProjectile(projectileClose, targetUnit, shootWorldPosition);
 
                     proj.GetComponentInChildren<Rigidbody>().AddForce(vector * closeProjectileForce);
                 }
                 else
                 {
-                    ShootProjectile(projectileFar, targetUnit, shootPositionTransform);
+                    ShootProjectile(projectileFar, targetUnit, shootWorldPosition);
                 }
             }
         }
@@ -157,10 +157,7 @@ namespace SubmergedCustomScripts
                 spawner = rootUnit.gameObject
             };
 
-            Unit owner = rootUnit;
-            TeamHolder teamHolders = newTeamHolder;
-
-            TeamHolder.AddTeamHolder(projectile, owner, teamHolders);
+            TeamHolder.AddTeamHolder(projectile, rootUnit, newTeamHolder);
 
             // Turns the projectile toward the target's main rig using world up, replacing the
             // identity rotation it was spawned with.

@@ -79,7 +79,7 @@ public class UnderwaterFloatZone : MonoBehaviour
             var waterForce = Mathf.Sin((t + offset) * floatFrequency) * floatStrength;
 
             // At the default 5 and a 0.02 step, this adds an acceleration of -0.1·v.
-            var frictionDrag = -rb.velocity * dampingFactor * (Time.fixedDeltaTime);
+            var frictionDrag = -rb.velocity * dampingFactor * Time.fixedDeltaTime;
 
             rb.AddForce(Vector3.up * waterForce + frictionDrag, ForceMode.Acceleration);
 
@@ -99,13 +99,13 @@ public class UnderwaterFloatZone : MonoBehaviour
         // Anything whose root holds a DepthPressureResistChecker gets no bubbles and no floating.
         if (other.transform.root.GetComponentInChildren<DepthPressureResistChecker>()) return;
 
-        var noTouchy = rb.transform.root.gameObject;
-        var unit = noTouchy.GetComponent<Unit>();
+        var rootObject = rb.transform.root.gameObject;
+        var unit = rootObject.GetComponent<Unit>();
 
         // For units the marker is searched under the whole root, so one bubble serves every limb.
         // Other bodies are checked only under their own rigidbody.
         if (!(unit != null
-                ? noTouchy.GetComponentInChildren<SubmergedHaveBubblesBehaviour>() != null
+                ? rootObject.GetComponentInChildren<SubmergedHaveBubblesBehaviour>() != null
                 : rb.GetComponentInChildren<SubmergedHaveBubblesBehaviour>() != null))
         {
             GameObject bubble = null;
