@@ -10,7 +10,7 @@ using System;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 
-// 1. The Settings Class
+// The settings class
 [Serializable]
 [PostProcess(typeof(ImpactFrameRenderer), PostProcessEvent.AfterStack, "Custom/Impact Frame", true)]
 public sealed class ImpactFrameCustomEffect : PostProcessEffectSettings
@@ -64,7 +64,7 @@ public sealed class ImpactFrameCustomEffect : PostProcessEffectSettings
     }
 }
 
-// 2. The Renderer Class
+// The renderer class
 public sealed class ImpactFrameRenderer : PostProcessEffectRenderer<ImpactFrameCustomEffect>
 {
     private Shader shader;
@@ -85,7 +85,7 @@ public sealed class ImpactFrameRenderer : PostProcessEffectRenderer<ImpactFrameC
     {
         if (shader == null) return;
 
-        // LOGIC: Determine where the impact center is
+        // Determine where the impact center is
         Vector3 worldPos = settings.worldImpactPosition.value;
 
         // If impactTarget is set (anything but its default, zero), use that position instead!

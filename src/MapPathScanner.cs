@@ -48,8 +48,6 @@ public class MapPathScanner : MonoBehaviour
 
                 humanoid.rasterizeTerrain = false;
 
-                humanoid.rasterizeColliders = true;
-
                 humanoid.walkableHeight = 1.75f;
 
                 humanoid.walkableClimb = 1;
@@ -98,8 +96,6 @@ public class MapPathScanner : MonoBehaviour
                 large.rasterizeMeshes = false;
 
                 large.rasterizeTerrain = false;
-
-                large.rasterizeColliders = true;
 
                 large.walkableHeight = 2;
 

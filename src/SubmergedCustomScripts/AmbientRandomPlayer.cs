@@ -147,7 +147,7 @@ namespace SubmergedCustomScripts
                 // Wait a frame when nothing was played so looping cannot stall the game
                 if (!playedAny)
                     yield return null;
-            } while (loopSequence && loopSequence);
+            } while (loopSequence);
 
             // Clearing the handle once the loop ends lets StartPlaying begin again.
             playRoutine = null;

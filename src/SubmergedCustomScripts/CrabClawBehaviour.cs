@@ -173,10 +173,7 @@ namespace SubmergedCustomScripts
                                 spawner = this.unit.gameObject
                             };
 
-                            Unit owner = this.unit;
-                            TeamHolder teamHolders = newTeamHolder;
-
-                            TeamHolder.AddTeamHolder(gameObject, owner, teamHolders);
+                            TeamHolder.AddTeamHolder(gameObject, this.unit, newTeamHolder);
                         }
 
                         if (!EffectPrefab) return;

@@ -230,10 +230,7 @@ namespace SubmergedCustomScripts
                 spawner = unit.gameObject
             };
 
-            Unit owner = unit;
-            TeamHolder teamHolders = newTeamHolder;
-
-            TeamHolder.AddTeamHolder(gameObject, owner, teamHolders);
+            TeamHolder.AddTeamHolder(gameObject, unit, newTeamHolder);
 
             return gameObject;
         }

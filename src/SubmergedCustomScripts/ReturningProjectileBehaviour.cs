@@ -47,7 +47,7 @@ public class ReturningProjectileBehaviour : MonoBehaviour
     private void StartReturn()
     {
         returning = true;
-        if (!(returnIndication != null)) return;
+        if (returnIndication == null) return;
         Spawn(returnIndication, moveTransform.transform.position);
     }
 
@@ -68,7 +68,7 @@ public class ReturningProjectileBehaviour : MonoBehaviour
     {
         returning = false;
 
-        if (!(moveTransform != null)) return;
+        if (moveTransform == null) return;
         moveTransform.velocity = Vector3.zero;
         moveTransform.rotationFollowVelocity = false;
     }

@@ -33,19 +33,18 @@ public class SubmergedCustomUnitInstaSpawner : MonoBehaviour
 
     public Unit Spawn()
     {
-        Unit unit1 = null;
         if (!rootUnit) return null;
         try
         {
             // The unit spawns at the root's main rig position, not at this transform, with this
             // transform's rotation.
             unitBlueprint.Spawn(rootUnit.data.mainRig.position + offset, transform.rotation, rootUnit.data.team,
-                out unit1, 1f, false, true, 0, new UnitPoolInfo?());
-            var connector = unit1.gameObject.AddComponent<SubJaegerConnectBehaviour>();
+                out Unit spawnedUnit, 1f, false, true, 0, null);
+            var connector = spawnedUnit.gameObject.AddComponent<SubJaegerConnectBehaviour>();
             connector.theCrab = rootUnit;
-            connector.theDiver = unit1;
-            unit1.gameObject.AddComponent<DestroyIfUnitNullGameListener>().unit = rootUnit;
-            return unit1;
+            connector.theDiver = spawnedUnit;
+            spawnedUnit.gameObject.AddComponent<DestroyIfUnitNullGameListener>().unit = rootUnit;
+            return spawnedUnit;
         }
         catch (Exception ex)
         {
